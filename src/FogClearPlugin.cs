@@ -573,13 +573,13 @@ namespace FogClear
 
         /// <summary>
         /// As a postfix, this runs after GraphicsManager.Update, so light and shadow values set
-        /// there are rewritten when they differ.
+        /// there are rewritten when they differ, only while active.
         /// </summary>
         [HarmonyPatch(typeof(GraphicsManager), "Update")]
         [HarmonyPostfix]
         private static void GfxUpdatePostfix()
         {
-            EnsureLightShadow();
+            if (active) EnsureLightShadow();
         }
     }
 }
