@@ -29,19 +29,13 @@ lights.UpdateInstant();
 level.AddComponent<CameraUpdate>();
 
 const float frameTime = 1f / 60f;
-float time = 0f;
 string line;
 while ((line = Console.ReadLine()) != null)
 {
     string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
     if (words.Length == 2 && words[0] == "wait")
-    {
-        for (int i = (int)Math.Round(double.Parse(words[1]) * 60); i > 0; i--, time += frameTime) Engine.Frame(frameTime, new KeyCode[0]);
-    }
+        for (int i = (int)Math.Round(double.Parse(words[1]) * 60); i > 0; i--) Engine.Frame(frameTime, new KeyCode[0]);
     else
-    {
         Engine.Frame(frameTime, words.Select(Enum.Parse<KeyCode>));
-        time += frameTime;
-    }
-    Console.WriteLine($"t={time:F2} fog={RenderSettings.fog} fogStart={RenderSettings.fogStartDistance:F1} fogEnd={RenderSettings.fogEndDistance:F1} farClip={director.MainCamera.farClipPlane:F0}/{SpectateCamera.instance.MainCamera.farClipPlane:F0} lightDistance={GraphicsManager.instance.lightDistance:F0} shadowDistance={QualitySettings.shadowDistance:F0} pixelLightCount={QualitySettings.pixelLightCount} lights={lights.activeLightsAmount}/{lights.propLights.Count}");
+    Console.WriteLine($"t={Time.unscaledTime:F2} fog={RenderSettings.fog} fogStart={RenderSettings.fogStartDistance:F1} fogEnd={RenderSettings.fogEndDistance:F1} farClip={director.MainCamera.farClipPlane:F0}/{SpectateCamera.instance.MainCamera.farClipPlane:F0} lightDistance={GraphicsManager.instance.lightDistance:F0} shadowDistance={QualitySettings.shadowDistance:F0} pixelLightCount={QualitySettings.pixelLightCount} lights={lights.activeLightsAmount}/{lights.propLights.Count}");
 }
