@@ -47,7 +47,7 @@ namespace FogClear
         internal static ConfigEntry<int> pixelLightCountTarget;
 
         private static FieldInfo edMainCameraField = null;
-        private static FieldInfo slightMainCameraField = null;
+        private static FieldInfo spectateMainCameraField = null;
         private static FieldInfo lightDistanceField = null;
         private static bool fieldsResolved = false;
 
@@ -124,7 +124,7 @@ namespace FogClear
             try
             {
                 edMainCameraField = AccessTools.Field(typeof(EnvironmentDirector), "MainCamera");
-                slightMainCameraField = AccessTools.Field(typeof(SpectateCamera), "MainCamera");
+                spectateMainCameraField = AccessTools.Field(typeof(SpectateCamera), "MainCamera");
                 lightDistanceField = AccessTools.Field(typeof(GraphicsManager), "lightDistance");
             }
             catch (Exception e)
@@ -214,8 +214,8 @@ namespace FogClear
         private static Camera GetSpectateCamera()
         {
             SpectateCamera sc = SpectateCamera.instance;
-            if (sc == null || slightMainCameraField == null) return null;
-            try { return slightMainCameraField.GetValue(sc) as Camera; } catch { return null; }
+            if (sc == null || spectateMainCameraField == null) return null;
+            try { return spectateMainCameraField.GetValue(sc) as Camera; } catch { return null; }
         }
 
         // ---------------- 去雾核心 ----------------
